@@ -1,12 +1,5 @@
 namespace ProjectHub.Models;
 
-public enum GitChangeGroup
-{
-    Staged,
-    Unstaged,
-    Untracked
-}
-
 public sealed class GitStatusSummary
 {
     /// <summary>

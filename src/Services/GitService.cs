@@ -732,11 +732,12 @@ public sealed class GitService : IGitService
     }
 
     /// <summary>
-    /// Handles both \n and \r\n endings, drops blank lines and trims every line.
+    /// Handles both \n and \r\n endings and drops empty lines. Lines are not trimmed, so the
+    /// leading space of a porcelain v1 status column (" M a.txt") is kept.
     /// </summary>
     private static IEnumerable<string> EnumerateLines(string value)
     {
-        return value.Split(['\r', '\n'], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+        return value.Split(['\r', '\n'], StringSplitOptions.RemoveEmptyEntries);
     }
 
     private static bool IsNotGitRepository(string text)

@@ -36,6 +36,8 @@ public sealed class WindowService : IWindowService
         {
             DataContext = viewModel
         };
+        window.Opened += async (_, _) => await viewModel.InitializeAsync();
+        window.Closed += (_, _) => viewModel.Dispose();
         var owner = _ownerAccessor();
         if (owner is not null)
         {

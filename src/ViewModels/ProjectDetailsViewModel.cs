@@ -9,7 +9,7 @@ using ProjectHub.Services;
 
 namespace ProjectHub.ViewModels;
 
-public partial class ProjectDetailsViewModel : ViewModelBase, IDisposable
+public partial class ProjectDetailsViewModel : ProjectEditorViewModel, IDisposable
 {
     private const int ActivityWindowDays = 30;
     private const double ChartWidth = 900;
@@ -115,6 +115,7 @@ public partial class ProjectDetailsViewModel : ViewModelBase, IDisposable
         IPlatformLauncher platformLauncher,
         IGitService gitService,
         ProjectRepository repository)
+        : base(project, repository)
     {
         _project = project;
         _platformLauncher = platformLauncher;

@@ -18,6 +18,7 @@ public partial class ProjectDetailsWindow : Window
     public ProjectDetailsWindow()
     {
         InitializeComponent();
+        ApplyItemTemplates();
         Loaded += OnLoaded;
         DataContextChanged += OnDataContextChanged;
         PlatformEffects.Initialize(this);
@@ -68,6 +69,23 @@ public partial class ProjectDetailsWindow : Window
             return;
         }
     }
+
+    /// <summary>
+    /// The rows of the lists are built in code by the factories beside this file.
+    /// </summary>
+    private void ApplyItemTemplates()
+    {
+        LanguagesItemsControl.ItemsPanel = new FuncTemplate<Panel?>(CreateTagsPanel);
+        LanguagesItemsControl.ItemTemplate = RowTemplate(CreateTagChip);
+        StagedFilesItemsControl.ItemTemplate = RowTemplate(CreateStagedFileRow);
+        UnstagedFilesItemsControl.ItemTemplate = RowTemplate(CreateUnstagedFileRow);
+        UntrackedFilesItemsControl.ItemTemplate = RowTemplate(() => (Control)XamlClosure_3.Build_5(null!));
+        LocalBranchesItemsControl.ItemTemplate = RowTemplate(() => (Control)XamlClosure_3.Build_6(null!));
+        RemoteBranchesItemsControl.ItemTemplate = RowTemplate(() => (Control)XamlClosure_3.Build_7(null!));
+        RecentCommitsItemsControl.ItemTemplate = RowTemplate(() => (Control)XamlClosure_3.Build_8(null!));
+    }
+
+    private static FuncDataTemplate<object> RowTemplate(Func<Control> build) => new((_, _) => build());
 
     /// <summary>
     /// Builds one detail row with a fixed 170-wide label column and a value column taking the
