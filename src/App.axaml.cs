@@ -26,7 +26,8 @@ public partial class App : Application
             Window Owner() => mainWindow;
 
             var databasePath = Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ProjectHub", "projecthub.db");
+                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
+                "ProjectHub", "projecthub.db");
             var repository = new ProjectRepository(databasePath);
             var platformLauncher = new PlatformLauncher(new UserMessageService(Owner));
             mainWindow.DataContext = new MainWindowViewModel(
