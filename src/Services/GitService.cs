@@ -799,10 +799,11 @@ public sealed class GitService : IGitService
         {
             // Start throws Win32Exception when the executable cannot be found on PATH; that is
             // turned into GitNotInstalledException so callers can tell a missing tool from a
-            // failing command.
+            // failing command. It also throws when the project folder is gone, and that error
+            // passes through as it is.
             process.Start();
         }
-        catch (Exception ex) when (ex is System.ComponentModel.Win32Exception || ex is FileNotFoundException)
+        catch (Exception ex) when ((ex is System.ComponentModel.Win32Exception || ex is FileNotFoundException) && Directory.Exists(repoPath))
         {
             throw new GitNotInstalledException(ex);
         }

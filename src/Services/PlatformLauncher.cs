@@ -47,7 +47,7 @@ public sealed class PlatformLauncher(IUserMessageService messageService) : IPlat
 
     /// <summary>
     /// Tries the code command first, then the macOS app, then known Windows install paths. An error
-    /// is shown only if none of them starts.
+    /// is shown only if none of them succeeds.
     /// </summary>
     public async Task OpenInVSCodeAsync(string folderPath, string? preferredPath = null)
     {
@@ -66,7 +66,7 @@ public sealed class PlatformLauncher(IUserMessageService messageService) : IPlat
                 return;
             }
 
-            if (OperatingSystem.IsMacOS() && TryStart("open", "-a \"Visual Studio Code\" " + Quote(targetPath)))
+            if (OperatingSystem.IsMacOS() && await TryRunToSuccessAsync("open", "-a \"Visual Studio Code\" " + Quote(targetPath)))
             {
                 return;
             }
@@ -158,8 +158,9 @@ public sealed class PlatformLauncher(IUserMessageService messageService) : IPlat
             if (OperatingSystem.IsWindows())
             {
                 // On Windows code is a script on PATH, so it is run through cmd.exe rather than
-                // started directly.
-                return Task.FromResult(TryStart("cmd.exe", "/c code " + Quote(path)));
+                // started directly. cmd.exe itself always starts, so its exit code tells whether
+                // code was found.
+                return TryRunToSuccessAsync("cmd.exe", "/c code " + Quote(path));
             }
 
             return Task.FromResult(TryStart("code", Quote(path)));
@@ -167,6 +168,29 @@ public sealed class PlatformLauncher(IUserMessageService messageService) : IPlat
         catch (System.ComponentModel.Win32Exception)
         {
             return Task.FromResult(false);
+        }
+    }
+
+    /// <summary>
+    /// For launchers that always start (cmd.exe, open): waits for them and returns true only when
+    /// they exit with 0, so a target they cannot find reads as a failure.
+    /// </summary>
+    private static async Task<bool> TryRunToSuccessAsync(string fileName, string arguments)
+    {
+        try
+        {
+            using var process = Process.Start(new ProcessStartInfo { FileName = fileName, Arguments = arguments, UseShellExecute = false, CreateNoWindow = true });
+            if (process is null)
+            {
+                return false;
+            }
+
+            await process.WaitForExitAsync();
+            return process.ExitCode == 0;
+        }
+        catch (System.ComponentModel.Win32Exception)
+        {
+            return false;
         }
     }
 

@@ -58,12 +58,12 @@ public partial class ProjectDetailsWindow : Window
     }
 
     /// <summary>
-    /// Clears ShouldFocusProjectNameOnOpen as soon as it is seen, so the request counts for one
-    /// open only.
+    /// Focuses the rename box and then clears ShouldFocusProjectNameOnOpen, so the request counts
+    /// for one open only. Before the window is loaded the focus fails and the request is kept.
     /// </summary>
     private void ApplyRenameFocus()
     {
-        if (DataContext is ProjectEditorViewModel { ShouldFocusProjectNameOnOpen: true } viewModel)
+        if (DataContext is ProjectEditorViewModel { ShouldFocusProjectNameOnOpen: true } viewModel && RenameProjectNameTextBox.Focus())
         {
             viewModel.ShouldFocusProjectNameOnOpen = false;
             return;
