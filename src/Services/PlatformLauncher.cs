@@ -179,7 +179,7 @@ public sealed class PlatformLauncher(IUserMessageService messageService) : IPlat
     {
         try
         {
-            using var process = Process.Start(new ProcessStartInfo { FileName = fileName, Arguments = arguments, UseShellExecute = false, CreateNoWindow = true });
+            using var process = StartProcess(fileName, arguments);
             if (process is null)
             {
                 return false;
@@ -215,9 +215,9 @@ public sealed class PlatformLauncher(IUserMessageService messageService) : IPlat
         }
     }
 
-    private static void StartProcess(string fileName, string arguments, string? workingDirectory = null, bool useShellExecute = false, bool createNoWindow = true)
+    private static Process? StartProcess(string fileName, string arguments, string? workingDirectory = null, bool useShellExecute = false, bool createNoWindow = true)
     {
-        _ = Process.Start(new ProcessStartInfo
+        return Process.Start(new ProcessStartInfo
         {
             FileName = fileName,
             Arguments = arguments,
