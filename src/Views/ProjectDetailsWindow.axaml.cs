@@ -79,10 +79,10 @@ public partial class ProjectDetailsWindow : Window
         LanguagesItemsControl.ItemTemplate = RowTemplate(CreateTagChip);
         StagedFilesItemsControl.ItemTemplate = RowTemplate(CreateStagedFileRow);
         UnstagedFilesItemsControl.ItemTemplate = RowTemplate(CreateUnstagedFileRow);
-        UntrackedFilesItemsControl.ItemTemplate = RowTemplate(() => (Control)XamlClosure_3.Build_5(null!));
-        LocalBranchesItemsControl.ItemTemplate = RowTemplate(() => (Control)XamlClosure_3.Build_6(null!));
-        RemoteBranchesItemsControl.ItemTemplate = RowTemplate(() => (Control)XamlClosure_3.Build_7(null!));
-        RecentCommitsItemsControl.ItemTemplate = RowTemplate(() => (Control)XamlClosure_3.Build_8(null!));
+        UntrackedFilesItemsControl.ItemTemplate = RowTemplate(RowBuilders.BuildUntrackedFileRow);
+        LocalBranchesItemsControl.ItemTemplate = RowTemplate(RowBuilders.BuildLocalBranchRow);
+        RemoteBranchesItemsControl.ItemTemplate = RowTemplate(RowBuilders.BuildRemoteBranchRow);
+        RecentCommitsItemsControl.ItemTemplate = RowTemplate(RowBuilders.BuildRecentCommitRow);
     }
 
     private static FuncDataTemplate<object> RowTemplate(Func<Control> build) => new((_, _) => build());

@@ -9,9 +9,9 @@ namespace ProjectHub.Views
 {
     public partial class ProjectDetailsWindow : Window
     {
-        private partial class XamlClosure_3
+        private static class RowBuilders
         {
-            public static object Build_5(System.IServiceProvider p)
+            public static Grid BuildUntrackedFileRow()
             {
                 var grid = new Grid
                 {
@@ -46,7 +46,7 @@ namespace ProjectHub.Views
                 return grid;
             }
 
-            public static object Build_6(System.IServiceProvider p)
+            public static Grid BuildLocalBranchRow()
             {
                 var grid = new Grid
                 {
@@ -74,18 +74,18 @@ namespace ProjectHub.Views
                 return grid;
             }
 
-            public static object Build_7(System.IServiceProvider p)
+            public static TextBlock BuildRemoteBranchRow()
             {
                 var textBlock = new TextBlock();
                 textBlock.Bind(TextBlock.TextProperty, new CompiledBindingExtension(
                     new CompiledBindingPathBuilder(1)
-                        .Property(CompiledAvaloniaXaml.XamlIlHelpers.ItemPropertyInfo_1(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                        .Property(RowPropertyInfos.BranchName(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                         .Build()));
                 textBlock.Margin = new Thickness(0, 0, 0, 4);
                 return textBlock;
             }
 
-            public static object Build_8(System.IServiceProvider p)
+            public static Grid BuildRecentCommitRow()
             {
                 var grid = new Grid
                 {
@@ -94,32 +94,32 @@ namespace ProjectHub.Views
                     Margin = new Thickness(0, 0, 0, 5)
                 };
 
-                var firstText = new TextBlock();
-                grid.Children.Add(firstText);
-                Grid.SetColumn(firstText, 0);
-                firstText.Bind(TextBlock.TextProperty, new CompiledBindingExtension(
+                var dateText = new TextBlock();
+                grid.Children.Add(dateText);
+                Grid.SetColumn(dateText, 0);
+                dateText.Bind(TextBlock.TextProperty, new CompiledBindingExtension(
                     new CompiledBindingPathBuilder(1)
-                        .Property(CompiledAvaloniaXaml.XamlIlHelpers.ItemPropertyInfo_2(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                        .Property(RowPropertyInfos.CommitDateDisplay(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                         .Build()));
 
-                var secondText = new TextBlock();
-                grid.Children.Add(secondText);
-                Grid.SetColumn(secondText, 1);
-                secondText.Bind(TextBlock.TextProperty, new CompiledBindingExtension(
+                var authorText = new TextBlock();
+                grid.Children.Add(authorText);
+                Grid.SetColumn(authorText, 1);
+                authorText.Bind(TextBlock.TextProperty, new CompiledBindingExtension(
                     new CompiledBindingPathBuilder(1)
-                        .Property(CompiledAvaloniaXaml.XamlIlHelpers.ItemPropertyInfo_3(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                        .Property(RowPropertyInfos.CommitAuthor(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                         .Build()));
-                secondText.TextTrimming = TextTrimming.CharacterEllipsis;
+                authorText.TextTrimming = TextTrimming.CharacterEllipsis;
 
-                var thirdText = new TextBlock();
-                grid.Children.Add(thirdText);
-                Grid.SetColumn(thirdText, 2);
-                thirdText.Bind(TextBlock.TextProperty, new CompiledBindingExtension(
+                var subjectText = new TextBlock();
+                grid.Children.Add(subjectText);
+                Grid.SetColumn(subjectText, 2);
+                subjectText.Bind(TextBlock.TextProperty, new CompiledBindingExtension(
                     new CompiledBindingPathBuilder(1)
-                        .Property(CompiledAvaloniaXaml.XamlIlHelpers.ItemPropertyInfo_4(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                        .Property(RowPropertyInfos.CommitSubject(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                         .Build()));
-                thirdText.TextWrapping = TextWrapping.NoWrap;
-                thirdText.TextTrimming = TextTrimming.CharacterEllipsis;
+                subjectText.TextWrapping = TextWrapping.NoWrap;
+                subjectText.TextTrimming = TextTrimming.CharacterEllipsis;
 
                 return grid;
             }
