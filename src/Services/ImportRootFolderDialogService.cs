@@ -31,7 +31,7 @@ public sealed class ImportRootFolderDialogService(Func<Window?> ownerAccessor) :
         };
         var completion = new TaskCompletionSource<ImportProjectsDialogResult>();
 
-        void OnCompleted(object? sender2, ImportProjectsDialogResult result)
+        void OnCompleted(object? sender, ImportProjectsDialogResult result)
         {
             // Only the first completion closes the window. Close then raises Closed, whose
             // TrySetResult is a no-op and so cannot overwrite the chosen result.
@@ -54,7 +54,6 @@ public sealed class ImportRootFolderDialogService(Func<Window?> ownerAccessor) :
 
         // The ShowDialog task is discarded because the result comes only from completion.
         _ = dialog.ShowDialog(owner);
-        var result = await completion.Task;
-        return result;
+        return await completion.Task;
     }
 }

@@ -87,16 +87,16 @@ public sealed class ProjectDiscoveryService
             }
             else
             {
-                    foreach (var dirPath in EnumerateDirectoriesSafe(path))
+                foreach (var dirPath in EnumerateDirectoriesSafe(path))
+                {
+                    var dirName = Path.GetFileName(dirPath);
+                    if (SkippedDirectories.Contains(dirName))
                     {
-                        var dirName = Path.GetFileName(dirPath);
-                        if (SkippedDirectories.Contains(dirName))
-                        {
-                            continue;
-                        }
-
-                        queue.Enqueue((dirPath, depth + 1));
+                        continue;
                     }
+
+                    queue.Enqueue((dirPath, depth + 1));
+                }
 
                 // Progress is reported exactly once per dequeued directory, whichever branch it
                 // took.
@@ -189,7 +189,7 @@ public sealed class ProjectDiscoveryService
             return new DiscoveredProjectModel
             {
                 Name = !string.IsNullOrWhiteSpace(xcodeProject)
-                    ? Path.GetFileNameWithoutExtension(xcodeProject)!
+                    ? Path.GetFileNameWithoutExtension(xcodeProject)
                     : new DirectoryInfo(directoryPath).Name,
                 Path = directoryPath,
                 ProjectType = "Swift",

@@ -66,7 +66,7 @@ public sealed class UserMessageService : IUserMessageService
                 new TextBlock
                 {
                     Text = message,
-                    TextWrapping = Avalonia.Media.TextWrapping.Wrap
+                    TextWrapping = TextWrapping.Wrap
                 },
                 okButton
             }

@@ -861,7 +861,7 @@ public partial class ProjectDetailsViewModel : ProjectEditorViewModel, IDisposab
     {
         var stamp = DateTime.Now.ToString("HH:mm:ss", CultureInfo.InvariantCulture);
         var status = result.Succeeded ? "OK" : "ERROR";
-        var output = string.IsNullOrWhiteSpace(result.CombinedOutput) ? "(no output)" : result.CombinedOutput!;
+        var output = string.IsNullOrWhiteSpace(result.CombinedOutput) ? "(no output)" : result.CombinedOutput;
         var line = $"[{stamp}] {actionName} [{status}]\n{output}";
         if (string.IsNullOrWhiteSpace(LogOutput))
         {

@@ -39,7 +39,7 @@ namespace ProjectHub.ViewModels
         public string LastOpenedDisplay => LastOpenedAtUtc?.ToLocalTime().ToString("g") ?? "Never";
 
         public string RootFolderDisplay =>
-            string.IsNullOrWhiteSpace(RootFolderName) ? "(No group)" : RootFolderName!;
+            string.IsNullOrWhiteSpace(RootFolderName) ? "(No group)" : RootFolderName;
 
         public bool HasProjectType => !string.IsNullOrWhiteSpace(ProjectType);
 
